@@ -4,7 +4,6 @@ using Nop.Services.Events;
 using Nop.Services.Orders;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Nop.Core.Caching;
 using Nop.Core;
 using Nop.Core.Domain.Catalog;
 using Nop.Services.Catalog;

@@ -1,7 +1,5 @@
 using Nop.Core.Domain.Customers;
-using Nop.Core.Domain.Messages;
 using Nop.Core.Domain.Orders;
-using Nop.Core.Events;
 using Nop.Plugin.Galnovex.WiserNotify.Services.Event;
 using Nop.Services.Events;
 using Nop.Services.Messages;

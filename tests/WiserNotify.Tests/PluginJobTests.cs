@@ -3,13 +3,13 @@ using Nop.Core.Domain.Catalog;
 using Nop.Core.Domain.Common;
 using Nop.Core.Domain.Customers;
 using Nop.Core.Domain.Orders;
-using Nop.Data;
 using Nop.Plugin.Galnovex.WiserNotify;
 using Nop.Plugin.Galnovex.WiserNotify.Events;
 using Nop.Plugin.Galnovex.WiserNotify.Services.Event;
 using Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests;
 using Nop.Services.Events;
 using Nop.Web.Framework.Menu;
+using StoreHost;
 
 namespace WiserNotify.Tests;
 
@@ -161,20 +161,13 @@ public class PluginJobTests
         await store.InstallAsync();
         await store.ConfigureAsync(StoreSession.Key, true);
         await store.PostAsync("/Review", ("productId", "2"), ("name", "Bob Stone"), ("text", "Great belt"), ("rating", "4"));
-        var addresses = store.Services.GetRequiredService<IRepository<Address>>();
-        var customers = store.Services.GetRequiredService<IRepository<Customer>>();
-        var billing = new Address { FirstName = "Bill", LastName = "Ing" };
-        var shipping = new Address { FirstName = "Ship", LastName = "Ping" };
-        await addresses.InsertAsync(billing);
-        await addresses.InsertAsync(shipping);
+        var billing = await store.Services.InsertAsync(new Address { FirstName = "Bill", LastName = "Ing" });
+        var shipping = await store.Services.InsertAsync(new Address { FirstName = "Ship", LastName = "Ping" });
         foreach (var customer in new[] { new Customer { BillingAddressId = billing.Id, ShippingAddressId = shipping.Id }, new Customer { ShippingAddressId = shipping.Id } })
-        {
-            await customers.InsertAsync(customer);
-            await store.Services.GetRequiredService<IRepository<ProductReview>>().InsertAsync(new ProductReview
+            await store.Services.InsertAsync(new ProductReview
             {
-                CustomerId = customer.Id, ProductId = 1, StoreId = 1, ReviewText = "Fine", Rating = 5, CreatedOnUtc = DateTime.UtcNow
+                CustomerId = (await store.Services.InsertAsync(customer)).Id, ProductId = 1, StoreId = 1, ReviewText = "Fine", Rating = 5
             });
-        }
 
         foreach (var reviewId in new[] { 1, 2, 3 })
             await store.PostAsync($"/Admin/Review/Approve/{reviewId}");

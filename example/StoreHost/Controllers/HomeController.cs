@@ -23,12 +23,6 @@ public class HomeController : Controller
 
     private IRepository<T> Table<T>() where T : BaseEntity => _services.GetRequiredService<IRepository<T>>();
 
-    private async Task<T> InsertAsync<T>(T entity) where T : BaseEntity
-    {
-        await Table<T>().InsertAsync(entity);
-        return entity;
-    }
-
     [HttpGet("/")]
     public IActionResult Index() => View();
 
@@ -43,13 +37,13 @@ public class HomeController : Controller
     [HttpPost("/Order")]
     public async Task<IActionResult> Order(int[] productIds, string firstName, string lastName, string city, int countryId, int stateProvinceId)
     {
-        var address = await InsertAsync(new Address
+        var address = await _services.InsertAsync(new Address
         {
             FirstName = firstName, LastName = lastName, City = city, CountryId = countryId, StateProvinceId = stateProvinceId
         });
-        var customer = await InsertAsync(new Customer { BillingAddressId = address.Id });
+        var customer = await _services.InsertAsync(new Customer { BillingAddressId = address.Id });
         var store = await _services.GetRequiredService<IStoreContext>().GetCurrentStoreAsync();
-        var order = await InsertAsync(new Order
+        var order = await _services.InsertAsync(new Order
         {
             StoreId = store.Id,
             CustomerId = customer.Id,
@@ -58,7 +52,7 @@ public class HomeController : Controller
             CreatedOnUtc = DateTime.UtcNow
         });
         foreach (var productId in productIds)
-            await InsertAsync(new OrderItem { OrderId = order.Id, ProductId = productId });
+            await _services.InsertAsync(new OrderItem { OrderId = order.Id, ProductId = productId });
 
         await _services.GetRequiredService<IEventPublisher>().PublishAsync(new OrderPlacedEvent(order));
         TempData["message"] = $"Order {order.Id} is placed.";
@@ -68,13 +62,13 @@ public class HomeController : Controller
     [HttpPost("/Review")]
     public async Task<IActionResult> Review(int productId, string name, string text, int rating)
     {
-        var customer = await InsertAsync(new Customer());
+        var customer = await _services.InsertAsync(new Customer());
         var names = (name ?? string.Empty).Split(' ', 2);
         var genericAttributeService = _services.GetRequiredService<IGenericAttributeService>();
         await genericAttributeService.SaveAttributeAsync(customer, "FirstName", names[0]);
         await genericAttributeService.SaveAttributeAsync(customer, "LastName", names.ElementAtOrDefault(1) ?? string.Empty);
         var store = await _services.GetRequiredService<IStoreContext>().GetCurrentStoreAsync();
-        await InsertAsync(new ProductReview
+        await _services.InsertAsync(new ProductReview
         {
             CustomerId = customer.Id, ProductId = productId, StoreId = store.Id, ReviewText = text, Rating = rating, CreatedOnUtc = DateTime.UtcNow
         });

@@ -61,6 +61,9 @@ namespace Nop.Core.Infrastructure
 
     public static class NopEngineExtensions
     {
+        private static IEnumerable<INopStartup> GetStartups(ITypeFinder typeFinder) => typeFinder.FindClassesOfType<INopStartup>()
+            .Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order);
+
         /// <summary>
         /// Registers the platform services, then each settings class (loaded for the current store), each
         /// event consumer, startup and dependency registrar found in the plugin assemblies.
@@ -107,8 +110,7 @@ namespace Nop.Core.Infrastructure
                              .Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConsumer<>)))
                     services.AddScoped(consumerInterface, consumerType);
 
-            foreach (var startup in typeFinder.FindClassesOfType<INopStartup>()
-                         .Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order))
+            foreach (var startup in GetStartups(typeFinder))
                 startup.ConfigureServices(services, configuration);
 
             foreach (var registrar in typeFinder.FindClassesOfType<IDependencyRegistrar>()
@@ -124,8 +126,7 @@ namespace Nop.Core.Infrastructure
         public static IApplicationBuilder UseNopPlatform(this IApplicationBuilder application)
         {
             EngineContext.Current = application.ApplicationServices;
-            foreach (var startup in application.ApplicationServices.GetRequiredService<ITypeFinder>().FindClassesOfType<INopStartup>()
-                         .Select(t => (INopStartup)Activator.CreateInstance(t)).OrderBy(s => s.Order))
+            foreach (var startup in GetStartups(application.ApplicationServices.GetRequiredService<ITypeFinder>()))
                 startup.Configure(application);
             return application;
         }

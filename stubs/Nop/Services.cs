@@ -85,7 +85,7 @@ namespace Nop.Services.Configuration
                 await _settingRepository.InsertAsync(new Setting { Name = key.ToLowerInvariant(), Value = ToString(value), StoreId = storeId });
         }
 
-        public async Task<ISettings> LoadSettingAsync(Type type, int storeId = 0)
+        public Task<ISettings> LoadSettingAsync(Type type, int storeId = 0)
         {
             var settings = (ISettings)Activator.CreateInstance(type);
             foreach (var property in GetProperties(type))
@@ -95,7 +95,7 @@ namespace Nop.Services.Configuration
                 if (setting != null)
                     property.SetValue(settings, FromString(setting.Value, property.PropertyType));
             }
-            return await Task.FromResult(settings);
+            return Task.FromResult(settings);
         }
 
         public async Task<T> LoadSettingAsync<T>(int storeId = 0) where T : ISettings, new() =>

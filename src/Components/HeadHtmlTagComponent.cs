@@ -26,10 +26,10 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Components
 
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
         {
-            // Settings are loaded for the active store scope, so a store-level override of Enable
-            // or PixelCode takes effect here.
-            var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-            var woomailiSettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
+            // Settings are loaded for the current store, so a store-level override of Enable or
+            // PixelCode takes effect here.
+            var store = await _storeContext.GetCurrentStoreAsync();
+            var woomailiSettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(store.Id);
 
             if (!woomailiSettings.Enable)
             {

@@ -130,6 +130,13 @@ public class PluginJobTests
         await store.ConfigureAsync(StoreSession.Key, true);
         Assert.Matches("</title>\\s*" + Pixel, await store.Client.GetStringAsync("/blue-shirt"));
 
+        // The second store turns it off for its own visitors only.
+        await store.Client.GetStringAsync("/Admin/StoreScope/2");
+        await store.ConfigureAsync(StoreSession.Key, false, ("Enable_OverrideForStore", "true"));
+        await store.Client.GetStringAsync("/Admin/StoreScope/0");
+        Assert.Contains(Pixel, await store.Client.GetStringAsync("/"));
+        Assert.DoesNotContain(Pixel, await store.Client.GetStringAsync("http://127.0.0.1:5001/"));
+
         await store.ConfigureAsync(StoreSession.Key, false);
         Assert.DoesNotContain(Pixel, await store.Client.GetStringAsync("/"));
         await store.PlaceOrderAsync(1);
@@ -142,6 +149,9 @@ public class PluginJobTests
         await using var store = await StoreSession.StartAsync();
         await store.InstallAsync();
         await store.ConfigureAsync(StoreSession.Key, true);
+        // The admin's store scope on another store, with its own key, leaves this store's orders alone.
+        await store.Client.GetStringAsync("/Admin/StoreScope/2");
+        await store.ConfigureAsync("unknown", true, ("APIKey_OverrideForStore", "true"));
         await store.PlaceOrderAsync(1, 3);
 
         var received = await store.ReceivedAsync();

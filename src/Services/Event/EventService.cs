@@ -293,8 +293,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                 foreach (var order in orders)
                 {
                     var customer = await _customerService.GetCustomerByIdAsync(order.CustomerId);
-                    var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-                    var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
+                    var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(order.StoreId);
                     var orderItems = await _orderService.GetOrderItemsAsync(order.Id);
                     var billingAddress = await _addressService.GetAddressByIdAsync(order.BillingAddressId);
                     var shippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer);
@@ -318,7 +317,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                         lastName = await _genericAttributeService.GetAttributeAsync<string>(customer, WiserNotifyDefaults.LastNameAttribute);
                     }
                     // Settings are loaded inside the loop, so each order uses the settings of the
-                    // active store scope at that moment.
+                    // store it was placed in.
                     var baseurl = wiserNotifySettings.Url + "log";
                     foreach (var orderItem in orderItems)
                     {

@@ -67,8 +67,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 }
 
                 var httpResponse = request.GetResponse() as HttpWebResponse;
-                // ASCII decoding turns any non-ASCII byte in the reply into '?'.
-                var responseStreamReaderEncoding = System.Text.Encoding.ASCII;
+                var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
                 using (StreamReader responseStreamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
                 {
                     response = responseStreamReader.ReadToEnd();
@@ -83,7 +82,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 if (wex.Status == WebExceptionStatus.ProtocolError)
                 {
                     var httpResponse = (HttpWebResponse)wex.Response;
-                    var responseStreamReaderEncoding = System.Text.Encoding.ASCII;
+                    var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
                     string result = string.Empty;
                     using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
                     {
@@ -144,7 +143,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 request.Timeout = int.MaxValue;
 
                 var httpResponse = request.GetResponse() as HttpWebResponse;
-                var responseStreamReaderEncoding = System.Text.Encoding.ASCII;
+                var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
                 using (StreamReader responseStreamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
                 {
                     response = responseStreamReader.ReadToEnd();
@@ -156,7 +155,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 if (wex.Status == WebExceptionStatus.ProtocolError)
                 {
                     var httpResponse = (HttpWebResponse)wex.Response;
-                    var responseStreamReaderEncoding = System.Text.Encoding.ASCII;
+                    var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
                     string result = string.Empty;
                     using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
                     {

@@ -29,24 +29,24 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Components
             // Settings are loaded for the current store, so a store-level override of Enable or
             // PixelCode takes effect here.
             var store = await _storeContext.GetCurrentStoreAsync();
-            var woomailiSettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(store.Id);
+            var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(store.Id);
 
-            if (!woomailiSettings.Enable)
+            if (!wiserNotifySettings.Enable)
             {
                 return Content(string.Empty);
             }
 
             // With no pixel code there is nothing to render, so an empty result avoids a script
             // tag with a blank code.
-            if (string.IsNullOrWhiteSpace(woomailiSettings.PixelCode))
+            if (string.IsNullOrWhiteSpace(wiserNotifySettings.PixelCode))
             {
                 return Content(string.Empty);
             }
 
             var model = new WiserNotifyModel()
             {
-                PixelCode = woomailiSettings.PixelCode,
-                TId = woomailiSettings.TId
+                PixelCode = wiserNotifySettings.PixelCode,
+                TId = wiserNotifySettings.TId
             };
 
             // The full view path is needed because plugin views are outside the default view

@@ -67,13 +67,13 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Areas.Admin.Controller
             //prepare model
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
 
-            var woomailiAdsSettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
+            var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
 
             var model = new WiserNotifySettingsModel
             {
-                APIKey = woomailiAdsSettings.APIKey,
-                Enable = woomailiAdsSettings.Enable,
-                EnableLogs = woomailiAdsSettings.EnableLogs,
+                APIKey = wiserNotifySettings.APIKey,
+                Enable = wiserNotifySettings.Enable,
+                EnableLogs = wiserNotifySettings.EnableLogs,
                 ActiveStoreScopeConfiguration = storeScope
             };
 
@@ -81,9 +81,9 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Areas.Admin.Controller
             // all-stores scope.
             if (storeScope > 0)
             {
-                model.APIKey_OverrideForStore = await _settingService.SettingExistsAsync(woomailiAdsSettings, x => x.APIKey, storeScope);
-                model.Enable_OverrideForStore = await _settingService.SettingExistsAsync(woomailiAdsSettings, x => x.Enable, storeScope);
-                model.EnableLogs_OverrideForStore = await _settingService.SettingExistsAsync(woomailiAdsSettings, x => x.EnableLogs, storeScope);
+                model.APIKey_OverrideForStore = await _settingService.SettingExistsAsync(wiserNotifySettings, x => x.APIKey, storeScope);
+                model.Enable_OverrideForStore = await _settingService.SettingExistsAsync(wiserNotifySettings, x => x.Enable, storeScope);
+                model.EnableLogs_OverrideForStore = await _settingService.SettingExistsAsync(wiserNotifySettings, x => x.EnableLogs, storeScope);
             }
 
             // TempData survives one redirect, so the verification result shows only on the first
@@ -119,16 +119,16 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Areas.Admin.Controller
 
             var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
 
-            var woomailiAdsSettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
-            woomailiAdsSettings.APIKey = model.APIKey;
-            woomailiAdsSettings.Enable = model.Enable;
-            woomailiAdsSettings.EnableLogs = model.EnableLogs;
+            var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
+            wiserNotifySettings.APIKey = model.APIKey;
+            wiserNotifySettings.Enable = model.Enable;
+            wiserNotifySettings.EnableLogs = model.EnableLogs;
 
             // The final false defers cache clearing; the caches are cleared once below, after all
             // three saves.
-            await _settingService.SaveSettingOverridablePerStoreAsync(woomailiAdsSettings, x => x.APIKey, model.APIKey_OverrideForStore, storeScope, false);
-            await _settingService.SaveSettingOverridablePerStoreAsync(woomailiAdsSettings, x => x.Enable, model.Enable_OverrideForStore, storeScope, false);
-            await _settingService.SaveSettingOverridablePerStoreAsync(woomailiAdsSettings, x => x.EnableLogs, model.EnableLogs_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingOverridablePerStoreAsync(wiserNotifySettings, x => x.APIKey, model.APIKey_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingOverridablePerStoreAsync(wiserNotifySettings, x => x.Enable, model.Enable_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingOverridablePerStoreAsync(wiserNotifySettings, x => x.EnableLogs, model.EnableLogs_OverrideForStore, storeScope, false);
 
             // Cleared before verification so VerifyAPI reads the key just saved, not a cached one.
             await _settingService.ClearCacheAsync();

@@ -153,8 +153,6 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                     break;
                    
                 var customer = await _customerService.GetCustomerByIdAsync(order.CustomerId);
-                var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-                var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
                 var orderItems = await _orderService.GetOrderItemsAsync(order.Id);
                 var billingAddress = await _addressService.GetAddressByIdAsync(order.BillingAddressId);
                 var shippingAddress = await _customerService.GetCustomerShippingAddressAsync(customer);
@@ -226,8 +224,6 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                 // customer record and billing address. A missing address leaves the city, state
                 // and country null.
                 var customer = await _customerService.GetCustomerByIdAsync(productReview.CustomerId);
-                var storeScope = await _storeContext.GetActiveStoreScopeConfigurationAsync();
-                var wiserNotifySettings = await _settingService.LoadSettingAsync<WiserNotifySettings>(storeScope);
                 var product = await _productService.GetProductByIdAsync(productReview.ProductId);
                 // The review is loaded again by id, and its text, rating, store and date are read
                 // from this copy.
@@ -254,9 +250,6 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                     firstName = await _genericAttributeService.GetAttributeAsync<string>(customer, WiserNotifyDefaults.FirstNameAttribute);
                     lastName = await _genericAttributeService.GetAttributeAsync<string>(customer, WiserNotifyDefaults.LastNameAttribute);
                 }
-                // Settings.Url is joined directly to "log" with no separator, so the configured
-                // URL must end with "/".
-                var baseUrl = wiserNotifySettings.Url + "log";
                 var productReviewLogRequestJson = new ReviewOrderRequestModel
                 {
                     orderId = productReviewData.Id.ToString(),
@@ -318,7 +311,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                     }
                     // Settings are loaded inside the loop, so each order uses the settings of the
                     // store it was placed in.
-                    var baseurl = wiserNotifySettings.Url + "log";
+                    var baseUrl = wiserNotifySettings.Url + "log";
                     foreach (var orderItem in orderItems)
                     {
                         var product = await _productService.GetProductByIdAsync(orderItem.ProductId);
@@ -352,7 +345,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
                         // from stopping the remaining items.
                         try
                         {
-                            var (result, errorMessage) = await _webRequestService.PostRequest(baseurl, body, "application/json", null, headerParams);
+                            var (result, errorMessage) = await _webRequestService.PostRequest(baseUrl, body, "application/json", null, headerParams);
                             if (!string.IsNullOrWhiteSpace(result))
                             {
                                 var deserialisedResult = JsonConvert.DeserializeObject<WiserNotifyBaseResponseModel>(result);
@@ -501,14 +494,14 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
             try
             {
                 //Sends products item selections in bulk, max 30 products
-                var orderItems = await _orderService.SearchOrdersAsync(storeId: storeScope, pageSize: 30);
-                var requestJson = await PrepareOrderRequestItems(orderItems);
-                requestData.AddRange(requestJson);
+                var orders = await _orderService.SearchOrdersAsync(storeId: storeScope, pageSize: 30);
+                var orderRequestJson = await PrepareOrderRequestItems(orders);
+                requestData.AddRange(orderRequestJson);
 
                 //Sends product review item selections in bulk, max 30 products
-                var reviewOrder = await _productService.GetAllProductReviewsAsync(pageSize: 30, storeId: storeScope);
-                var requestJson2 = await PrepareReviewRequestItems(reviewOrder);
-                requestData.AddRange(requestJson2);
+                var productReviews = await _productService.GetAllProductReviewsAsync(pageSize: 30, storeId: storeScope);
+                var reviewRequestJson = await PrepareReviewRequestItems(productReviews);
+                requestData.AddRange(reviewRequestJson);
                 var baseUrl = wiserNotifySettings.Url + "log";
                 // Orders come first in the array, followed by reviews. With no orders and no
                 // reviews, an empty array is still posted.

@@ -40,11 +40,9 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Events
                 return;
             }
 
-            var order = eventMessage.Order;
-
             // Wrapped in a one-item list because the service takes a batch. The event is awaited,
             // so a failure inside it reaches the order-placement pipeline.
-            await _eventServices.OrderPlaceEvent(new List<Order>() { order});
+            await _eventServices.OrderPlaceEvent(new List<Order>() { eventMessage.Order });
         }
     }
 }

@@ -38,11 +38,9 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Events
                 return;
             }
 
-            var orderProduct = eventMessage.ProductReview;
-
             // Passed as a one-item list to the batch method. It is awaited, so failures propagate
             // to whoever raised the approval.
-            await _eventServices.ProductReviewEvent(new List<ProductReview>() { orderProduct });
+            await _eventServices.ProductReviewEvent(new List<ProductReview>() { eventMessage.ProductReview });
         }
     }
 }

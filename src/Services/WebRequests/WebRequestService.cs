@@ -61,14 +61,12 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 {
                     using (StreamWriter requestWriter = new StreamWriter(request.GetRequestStream()))
                     {
-                        string postParam = body;
-                        requestWriter.Write(postParam);
+                        requestWriter.Write(body);
                     }
                 }
 
-                var httpResponse = request.GetResponse() as HttpWebResponse;
-                var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
-                using (StreamReader responseStreamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
+                var httpResponse = request.GetResponse();
+                using (StreamReader responseStreamReader = new StreamReader(httpResponse.GetResponseStream(), System.Text.Encoding.UTF8))
                 {
                     response = responseStreamReader.ReadToEnd();
                 }
@@ -81,10 +79,9 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 // {...}".
                 if (wex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    var httpResponse = (HttpWebResponse)wex.Response;
-                    var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
+                    var httpResponse = wex.Response;
                     string result = string.Empty;
-                    using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
+                    using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), System.Text.Encoding.UTF8))
                     {
                         result = streamReader.ReadToEnd();
                     }
@@ -140,11 +137,9 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
                 }
                 // Set unconditionally, unlike PostRequest, so an empty string is assigned as is.
                 request.ContentType = contentType;
-                request.Timeout = int.MaxValue;
 
-                var httpResponse = request.GetResponse() as HttpWebResponse;
-                var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
-                using (StreamReader responseStreamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
+                var httpResponse = request.GetResponse();
+                using (StreamReader responseStreamReader = new StreamReader(httpResponse.GetResponseStream(), System.Text.Encoding.UTF8))
                 {
                     response = responseStreamReader.ReadToEnd();
                 }
@@ -154,10 +149,9 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.WebRequests
             {
                 if (wex.Status == WebExceptionStatus.ProtocolError)
                 {
-                    var httpResponse = (HttpWebResponse)wex.Response;
-                    var responseStreamReaderEncoding = System.Text.Encoding.UTF8;
+                    var httpResponse = wex.Response;
                     string result = string.Empty;
-                    using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), responseStreamReaderEncoding))
+                    using (StreamReader streamReader = new StreamReader(httpResponse.GetResponseStream(), System.Text.Encoding.UTF8))
                     {
                         result = streamReader.ReadToEnd();
                     }

@@ -167,10 +167,10 @@ namespace Nop.Plugin.Galnovex.WiserNotify
             };
             // Grouping is by translated title: if another plugin already added a root with the
             // same title, only the configure child is attached under it.
-            var rootNodeTitle = rootNode.ChildNodes.FirstOrDefault(x => x.Title == siteMapRoot.Title);
-            if (rootNodeTitle != null)
+            var existingRootNode = rootNode.ChildNodes.FirstOrDefault(x => x.Title == siteMapRoot.Title);
+            if (existingRootNode != null)
             {
-                rootNodeTitle.ChildNodes.Add(siteMapRoot.ChildNodes.FirstOrDefault());
+                existingRootNode.ChildNodes.Add(siteMapRoot.ChildNodes.FirstOrDefault());
             }
             else
             {

@@ -26,7 +26,7 @@ namespace Nop.Plugin.Galnovex.WiserNotify.Services.Event
         Task<bool> VerifyAPI(); 
         
         /// <summary>
-        /// Sends reviews in bulk; nothing shown here calls it.
+        /// Sends the latest orders and reviews in bulk; VerifyAPI calls it once a key is verified.
         /// </summary>
         Task ReviewOrderSync();
     }
